@@ -1,0 +1,6 @@
+public enum EscapeInteractableType
+{
+    Plank,
+    Screw,
+    Cupboard
+}

@@ -1,0 +1,6 @@
+public enum EscapeType
+{
+    KitchenBackDoor,
+    MainDoor,
+    LetHimRob
+}
