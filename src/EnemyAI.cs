@@ -325,6 +325,7 @@ public class EnemyAI : MonoBehaviour
 
             case EnemyState.Investigate:
                 agent.ResetPath();
+                investigatePhase = InvestigatePhase.LookingAtOrigin;
                 investigateLookDuration = Random.Range(
                     investigateLookMinDuration, investigateLookMaxDuration);
                 if (enemyAudio != null)
@@ -563,6 +564,10 @@ public class EnemyAI : MonoBehaviour
         if (!agent.isStopped)
         {
             agent.isStopped = true;
+            if (investigatePhase == InvestigatePhase.MovingToPoint)
+            {
+                investigatePhase = InvestigatePhase.LookingAtPoint;
+            }
             if (animator != null)
             {
                 animator.SetBool("looking", true);
@@ -587,13 +592,34 @@ public class EnemyAI : MonoBehaviour
         // the timer on entry.
         stateTimer += Time.deltaTime;
 
-        if (stateTimer >= investigateLookDuration)
+        float lookDuration = investigatePhase == InvestigatePhase.LookingAtPoint
+            ? investigatePointLookDuration : investigateLookDuration;
+        if (stateTimer >= lookDuration)
         {
             if (animator != null)
             {
                 animator.SetBool("looking", false);
             }
-            FinishInvestigating();
+
+            // After the look at the origin, the nearby points (if any) are visited one by one.
+            if (investigatePhase == InvestigatePhase.LookingAtOrigin)
+            {
+                currentInvestigatePoints = GetNearbyInvestigatePoints(lastKnownPlayerPos);
+                investigatePointIndex = 0;
+                if (currentInvestigatePoints == null)
+                {
+                    FinishInvestigating();
+                    return;
+                }
+            }
+            else
+            {
+                investigatePointIndex++;
+            }
+
+            stateTimer = 0f;
+            agent.isStopped = false;
+            MoveToNextInvestigatePoint();
         }
     }
 
@@ -1235,8 +1261,8 @@ public class EnemyAI : MonoBehaviour
 
         bool isChasing = (CurrentState == EnemyState.Chase);
         bool isAttacking = (CurrentState == EnemyState.Attack);
-        // Investigate only counts as idle through investigatePhase. This class writes that field
-        // only in MoveToNextInvestigatePoint.
+        // Investigate counts as idle while looking: at a nearby point, or at the origin once it is
+        // reached.
         bool isIdle = CurrentState == EnemyState.Idle
         || (CurrentState == EnemyState.Patrol && (waitingAtPatrolPoint || isPatrolPaused))
         || (CurrentState == EnemyState.Investigate

@@ -123,6 +123,14 @@ public class EscapeSystemManager : MonoBehaviour
             return true;
         }
 
+        /// <summary>
+        /// Group 2 unlocks once the cupboard is pushed and every group 1 screw is out.
+        /// </summary>
+        public bool Group2Unlocked()
+        {
+            return cupboardPushed && GroupDone(screwGroup1);
+        }
+
         private bool GroupDone(ScrewData[] group)
         {
             if (group == null) return true;
@@ -400,10 +408,9 @@ public class EscapeSystemManager : MonoBehaviour
             }
         }
 
-        // Both groups are passed as unlocked, so group 2 screws are usable whatever the cupboard
-        // state.
+        // Group 1 is always unlocked; group 2 only once the cupboard is pushed and group 1 is out.
         UpdateScrewGroupUI(m, m.screwGroup1, true);
-        UpdateScrewGroupUI(m, m.screwGroup2, true);
+        UpdateScrewGroupUI(m, m.screwGroup2, m.Group2Unlocked());
 
         if (m.mainDoorLock != null)
         {
@@ -651,8 +658,8 @@ public class EscapeSystemManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Both groups report unlocked, so the "Nothing to unscrew" prompt is never returned for a
-    /// found screw.
+    /// Group 1 always reports unlocked; group 2 only once the cupboard is pushed and group 1 is
+    /// out, and until then its prompt is "Nothing to unscrew here yet".
     /// </summary>
     bool FindScrew(GameObject obj, out ScrewData screw, out bool unlocked)
     {
@@ -661,7 +668,7 @@ public class EscapeSystemManager : MonoBehaviour
         if (screw != null) { unlocked = true; return true; }
 
         screw = FindScrewInGroup(m.screwGroup2, obj);
-        if (screw != null) { unlocked = true; return true; }
+        if (screw != null) { unlocked = m.Group2Unlocked(); return true; }
 
         unlocked = false;
         return false;
