@@ -119,6 +119,11 @@ public class DropSystem : MonoBehaviour
         droppedMarker.dropSound = pickupManager.GetDropSound(obj);
         droppedMarker.groundTag = groundTag;
 
+        // Nothing else marks a player drop, and a player drop always sounds however softly it lands.
+        ItemDropSound itemDropSound = obj.GetComponent<ItemDropSound>();
+        if (itemDropSound != null)
+            itemDropSound.MarkAsDropped();
+
         // Cleared after the physics is set up because the steps above still ask the manager about
         // the object.
         pickupManager.ClearHeldObject();
