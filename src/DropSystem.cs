@@ -119,7 +119,7 @@ public class DropSystem : MonoBehaviour
         droppedMarker.dropSound = pickupManager.GetDropSound(obj);
         droppedMarker.groundTag = groundTag;
 
-        // Nothing else marks a player drop, and a player drop always sounds however softly it lands.
+        // A drop by the player always sounds, however softly it lands.
         ItemDropSound itemDropSound = obj.GetComponent<ItemDropSound>();
         if (itemDropSound != null)
             itemDropSound.MarkAsDropped();
