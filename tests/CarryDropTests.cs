@@ -115,7 +115,9 @@ public class CarryDropTests : TestBase
         can.SendMessage("OnCollisionEnter", soft);
         Assert.Empty(Host.PlayedClips);
 
-        sound.MarkAsDropped();
+        hands.pickupObjects = new[] { can };
+        Press(KeyCode.E);
+        Press(KeyCode.Space);
         can.SendMessage("OnCollisionEnter", soft);
         can.SendMessage("OnCollisionEnter", soft);
         Assert.Single(Host.PlayedClips);
