@@ -73,7 +73,7 @@ public class CatchSequenceTests : TestBase
     }
 
     [Fact]
-    public void OnCaughtSoundStopsStingerRoarsThenSlapsAfterDelay()
+    public void OnCaughtSoundRoarsThenSlapsAfterDelay()
     {
         OnCaughtSound sound = new GameObject("Catch").AddComponent<OnCaughtSound>();
         sound.enemyAudio = audio;
