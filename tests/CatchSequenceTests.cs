@@ -105,19 +105,12 @@ public class CatchSequenceTests : TestBase
     public void SimpleCatchToSceneWithoutSceneWarnsAndStays()
     {
         SimpleCatchToScene catcher = new GameObject("Catch").AddComponent<SimpleCatchToScene>();
-        System.IO.TextWriter console = System.Console.Out;
-        System.IO.StringWriter log = new System.IO.StringWriter();
-        System.Console.SetOut(log);
-        try
+        string log = Logged(() =>
         {
             catcher.OnPlayerCaught();
             Host.Step(0.02f);
-        }
-        finally
-        {
-            System.Console.SetOut(console);
-        }
-        Assert.Contains("Warning: [SimpleCatchToScene] Scene To Load is empty", log.ToString());
+        });
+        Assert.Contains("Warning: [SimpleCatchToScene] Scene To Load is empty", log);
         Assert.Equal("SampleScene", SceneManager.GetActiveScene().name);
     }
 }

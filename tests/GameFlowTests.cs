@@ -136,19 +136,12 @@ public class GameFlowTests : TestBase
     public void SceneButtonWithEmptyNameWarnsAndLoadsNothing()
     {
         SceneSwitcher button = new GameObject("Button").AddComponent<SceneSwitcher>();
-        System.IO.TextWriter console = System.Console.Out;
-        System.IO.StringWriter log = new System.IO.StringWriter();
-        System.Console.SetOut(log);
-        try
+        string log = Logged(() =>
         {
             button.LoadAssignedScene();
             Host.Step(0.02f);
-        }
-        finally
-        {
-            System.Console.SetOut(console);
-        }
-        Assert.Contains("Warning: Scene name is empty", log.ToString());
+        });
+        Assert.Contains("Warning: Scene name is empty", log);
         Assert.Equal("SampleScene", SceneManager.GetActiveScene().name);
         Assert.True(button != null);
     }

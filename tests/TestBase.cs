@@ -20,4 +20,21 @@ public abstract class TestBase
         go.transform.position = position;
         return go;
     }
+
+    // What the game logged (Debug.Log / LogWarning print to the console) while the action ran.
+    protected static string Logged(System.Action action)
+    {
+        System.IO.TextWriter console = System.Console.Out;
+        System.IO.StringWriter log = new System.IO.StringWriter();
+        System.Console.SetOut(log);
+        try
+        {
+            action();
+        }
+        finally
+        {
+            System.Console.SetOut(console);
+        }
+        return log.ToString();
+    }
 }
