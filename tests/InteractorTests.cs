@@ -100,14 +100,13 @@ public class InteractorTests : TestBase
         Assert.False(message.gameObject.activeSelf);
     }
 
-    [Theory]
-    [InlineData(typeof(DrawerOpenInteractable))]
-    [InlineData(typeof(DrawerInteractable))]
-    public void DrawerRevealsItsObjectsOnceThenSaysItIsOpen(System.Type type)
+    // DrawerInteractable, the name older scenes use, runs DrawerOpenInteractable's code.
+    [Fact]
+    public void DrawerRevealsItsObjectsOnceThenSaysItIsOpen()
     {
         GameObject note = Inactive("Note");
         GameObject go = Ahead("Drawer");
-        DrawerOpenInteractable drawer = (DrawerOpenInteractable)go.AddComponent(type);
+        DrawerOpenInteractable drawer = go.AddComponent<DrawerInteractable>();
         drawer.drawerAnimator = go.AddComponent<Animator>();
         drawer.objectsToReveal = new[] { note };
         drawer.openAudio = go.AddComponent<AudioSource>();
