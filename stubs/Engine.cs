@@ -194,7 +194,6 @@ namespace UnityEngine
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) => ikPositionWeights[goal] = value;
         public void SetIKRotationWeight(AvatarIKGoal goal, float value) => ikRotationWeights[goal] = value;
         public float GetIKPositionWeight(AvatarIKGoal goal) => ikPositionWeights.TryGetValue(goal, out float v) ? v : 0f;
-        public float GetIKRotationWeight(AvatarIKGoal goal) => ikRotationWeights.TryGetValue(goal, out float v) ? v : 0f;
         public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) => ikPositions[goal] = goalPosition;
         public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) => ikRotations[goal] = goalRotation;
         public Vector3 GetIKPosition(AvatarIKGoal goal) => ikPositions.TryGetValue(goal, out Vector3 v) ? v : transform.position;

@@ -141,7 +141,7 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
-        public Component AddComponent(System.Type type)
+        internal Component AddComponent(System.Type type)
         {
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
@@ -165,7 +165,7 @@ namespace UnityEngine
             return c;
         }
 
-        public Component GetComponent(System.Type type)
+        internal Component GetComponent(System.Type type)
         {
             foreach (Component c in components)
             {
@@ -299,8 +299,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled => enabledFlag && go != null && go.activeInHierarchy;
-
         internal override Component CloneFor(GameObject owner)
         {
             Behaviour b = (Behaviour)base.CloneFor(owner);
@@ -325,7 +323,7 @@ namespace UnityEngine
             return c;
         }
 
-        public void StopAllCoroutines()
+        internal void StopAllCoroutines()
         {
             foreach (Coroutine c in coroutines)
             {
@@ -429,7 +427,7 @@ namespace UnityEngine
         Transform parentTransform;
         internal readonly List<Transform> children = new List<Transform>();
 
-        public Vector3 localScale { get; set; } = Vector3.one;
+        internal Vector3 localScale { get; set; } = Vector3.one;
 
         public Vector3 localPosition
         {
@@ -470,7 +468,6 @@ namespace UnityEngine
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
-        public int childCount => children.Count;
 
         public Transform GetChild(int index) => children[index];
 

@@ -145,7 +145,7 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public const int DefaultRaycastLayers = -1;
+        const int DefaultRaycastLayers = -1;
 
         static IEnumerable<Collider> Colliders(int layerMask)
         {
