@@ -199,6 +199,12 @@ namespace UnityEngine
         public Vector3 GetIKPosition(AvatarIKGoal goal) => ikPositions.TryGetValue(goal, out Vector3 v) ? v : transform.position;
         public Quaternion GetIKRotation(AvatarIKGoal goal) => ikRotations.TryGetValue(goal, out Quaternion q) ? q : transform.rotation;
 
+        internal void ClearIKGoals()
+        {
+            ikPositions.Clear();
+            ikRotations.Clear();
+        }
+
         public void SetLookAtWeight(float weight, float bodyWeight, float headWeight, float eyesWeight, float clampWeight)
             => lookAtWeight = weight;
 

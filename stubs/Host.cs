@@ -116,6 +116,11 @@ namespace UnityEngine
                     {
                         agent.Tick(Time.deltaTime);
                     }
+                    // This frame's IK pass starts from the animated pose, not the goals set last frame.
+                    else if (c is Animator animator)
+                    {
+                        animator.ClearIKGoals();
+                    }
                 }
             }
             foreach (MonoBehaviour m in scripts)

@@ -12,7 +12,7 @@ public class EnemyIKTests : TestBase
         floor.AddComponent<BoxCollider>().size = new Vector3(10f, 1f, 10f);
         GameObject enemy = new GameObject("Enemy");
         enemy.transform.position = new Vector3(1f, 0.4f, 2f);
-        enemy.AddComponent<EnemyFootIK>();
+        enemy.AddComponent<EnemyFootIK>().footOffset = 0.08f;
         Animator animator = enemy.GetComponent<Animator>();
 
         Host.Step(0.02f);
@@ -23,8 +23,17 @@ public class EnemyIKTests : TestBase
         foreach (AvatarIKGoal foot in new[] { AvatarIKGoal.LeftFoot, AvatarIKGoal.RightFoot })
         {
             Vector3 placed = animator.GetIKPosition(foot);
-            Assert.True(placed == new Vector3(1f, 0.05f, 2f), placed.ToString());
+            Assert.True(placed == new Vector3(1f, 0.08f, 2f), placed.ToString());
             Assert.Equal(1f, animator.GetIKPositionWeight(foot));
+        }
+
+        // Walking on, the next frame's goals are under the new position, not last frame's spot.
+        enemy.transform.position = new Vector3(3f, 0f, 4f);
+        Host.Step(0.02f);
+        foreach (AvatarIKGoal foot in new[] { AvatarIKGoal.LeftFoot, AvatarIKGoal.RightFoot })
+        {
+            Vector3 placed = animator.GetIKPosition(foot);
+            Assert.True(placed == new Vector3(3f, 0.08f, 4f), placed.ToString());
         }
     }
 
