@@ -245,8 +245,8 @@ public class DoorInteract : MonoBehaviour, IInteractable
     }
 
     /// <summary>
-    /// Enemies need both the bypass flag and the same key or permanent unlock the player needs, and
-    /// a block always stops them.
+    /// Enemies need the bypass flag, which lets them past the key lock whatever the player holds,
+    /// and a block always stops them.
     /// </summary>
     public bool CanEnemyOpen()
     {
@@ -255,8 +255,8 @@ public class DoorInteract : MonoBehaviour, IInteractable
             return false;
         }
 
-        // Enemy still cannot bypass keys or blockers
-        return enemyCanBypassLock && HasRequiredKey();
+        // Enemy still cannot bypass blockers
+        return enemyCanBypassLock;
     }
 
     public bool RequestOpenByEnemy()

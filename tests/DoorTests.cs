@@ -124,6 +124,9 @@ public class DoorTests : TestBase
         Assert.False(door.RequestOpenByEnemy());
         Assert.False(door.IsOpen);
 
+        // The bypass lets the enemy through a locked door while the player holds nothing.
+        door.requiredKey = new GameObject("Key");
+        door.pickupManager = new GameObject("Hands").AddComponent<PickupManager>();
         door.enemyCanBypassLock = true;
         Assert.True(door.RequestOpenByEnemy());
         Assert.True(door.IsOpen);
