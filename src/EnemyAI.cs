@@ -1052,7 +1052,9 @@ public class EnemyAI : MonoBehaviour
             bool stuckOnPath = !agent.pathPending && agent.pathStatus != NavMeshPathStatus.PathComplete;
             bool barelyMoved = distanceMoved < stuckMoveThreshold;
 
-            if (barelyMoved || stuckOnPath)
+            // A scripted behavior drives the agent itself, and re-entering it would zero the timer
+            // of its maxScriptedBehaviorDuration ceiling, so it is never re-entered here.
+            if ((barelyMoved || stuckOnPath) && CurrentState != EnemyState.ScriptedBehavior)
             {
                 // Calls EnterState directly instead of ChangeState, so stateTimer is not zeroed,
                 // ExitState and the behavior hooks do not run, and no chase stinger plays. Side

@@ -58,6 +58,18 @@ public class SofaBehaviorTests : TestBase
         Assert.True(ai.agent.updateRotation);
     }
 
+    // Issue 15: a behavior that stalls the enemy past the stuck check still ends at the ceiling.
+    [Fact]
+    public void StalledBehaviorIsForceEndedAtItsMaximumDuration()
+    {
+        ai.walkSpeed = 0f;
+        ai.maxScriptedBehaviorDuration = 5f;
+        Assert.Equal(new[] { "Idle", "ScriptedBehavior" }, Watch(0.5f));
+
+        sofa.triggerChancePerSecond = 0f;
+        Assert.Equal(new[] { "ScriptedBehavior", "Patrol" }, Watch(5f));
+    }
+
     [Fact]
     public void SeatedEnemyThatSeesThePlayerStandsUpThenChases()
     {
