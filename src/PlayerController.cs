@@ -38,6 +38,7 @@ public class PlayerController : MonoBehaviour
     float gravity = -9.81f;
 
     float bobTimer;
+    float bobOffset;
     bool isPaused;
     bool isHidden;
 
@@ -226,21 +227,21 @@ public class PlayerController : MonoBehaviour
         Vector3 camPos = cameraPivot.localPosition;
 
         // SMOOTH TRANSITION — no jump
-        camPos.y = Mathf.Lerp(camPos.y, targetHeight, cameraSmooth * Time.deltaTime);
+        // Last frame's bob is taken off first, so only the eased height is eased.
+        camPos.y = Mathf.Lerp(camPos.y - bobOffset, targetHeight, cameraSmooth * Time.deltaTime);
 
         // HEAD BOB — active only when walking, never while idle
         if (inputMagnitude > 0.1f && controller.isGrounded && !isClimbing)
         {
             bobTimer += Time.deltaTime * (isCrouching ? crouchBobSpeed : walkBobSpeed);
-            float bobOffset = Mathf.Sin(bobTimer) *
+            bobOffset = Mathf.Sin(bobTimer) *
                               (isCrouching ? crouchBobAmount : walkBobAmount);
-            // The bob offset is added on top of the eased height and is read back next frame as
-            // the starting height, so the eased value carries a little bob error.
             camPos.y += bobOffset;
         }
         else
         {
             bobTimer = 0f; // Reset bob so it doesn't restart from odd point next walk
+            bobOffset = 0f;
         }
 
         cameraPivot.localPosition = camPos;

@@ -34,7 +34,12 @@ public class PlayerControllerTests : TestBase
         Host.Step(0.02f);
         Host.SetAxis("Mouse X", 0f);
         Host.SetAxis("Vertical", 1f);
-        Host.Run(1f);
+        for (int frame = 0; frame < 50; frame++)
+        {
+            Host.Step(0.02f);
+            // Issue 15: the head bob sways within its own amount of the standing height.
+            Assert.InRange(pivot.localPosition.y, 1.559f, 1.641f);
+        }
 
         Vector3 p = player.transform.position;
         Near(5f, p.x);
