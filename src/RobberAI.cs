@@ -236,10 +236,10 @@ public class RobberAI : MonoBehaviour
         // forward.
         if (Vector3.Angle(transform.forward, toPlayer.normalized) > viewAngle * 0.5f) return false;
 
-        // Cast from 1.6 units above the pivot. Only the first collider hit counts, so anything in
-        // between blocks sight.
+        // Cast from 1.6 units above the pivot against the vision blockers and the player's layer.
+        // Only the first collider hit counts, so a blocker in between blocks sight.
         if (Physics.Raycast(transform.position + Vector3.up * 1.6f, toPlayer.normalized,
-                out RaycastHit hit, detectionRange, ~0))
+                out RaycastHit hit, detectionRange, visionBlockers | (1 << player.gameObject.layer)))
         {
             return hit.transform == player || hit.transform.IsChildOf(player);
         }

@@ -118,6 +118,14 @@ public class RobberAITests : TestBase
         GameObject wall = new GameObject("Wall");
         wall.transform.position = new Vector3(0f, 1.5f, 3f);
         wall.AddComponent<BoxCollider>().size = new Vector3(2f, 3f, 0.2f);
+        // Issue 15: a trigger volume on a layer outside visionBlockers does not block sight.
+        robber.visionBlockers = 1;
+        GameObject volume = new GameObject("Volume");
+        volume.layer = 2;
+        volume.transform.position = new Vector3(0f, 1.5f, 4f);
+        BoxCollider trigger = volume.AddComponent<BoxCollider>();
+        trigger.size = new Vector3(2f, 3f, 0.2f);
+        trigger.isTrigger = true;
 
         Host.Run(1f);
         Assert.False(animator.GetBool("IsChasing"));
