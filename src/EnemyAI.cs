@@ -519,6 +519,8 @@ public class EnemyAI : MonoBehaviour
             if (!waitingAtPatrolPoint)
             {
                 waitingAtPatrolPoint = true;
+                // A deliberate stop, so the stuck check doesn't cut the wait short.
+                agent.isStopped = true;
                 // stateTimer is reused here as the wait counter at the patrol point, zeroed once
                 // per arrival.
                 stateTimer = 0f;
@@ -536,8 +538,7 @@ public class EnemyAI : MonoBehaviour
         }
         else
         {
-            // Leaving the point, or being pushed back by the stuck re-entry, resets the wait so
-            // the next arrival starts a fresh count.
+            // Leaving the point resets the wait so the next arrival starts a fresh count.
             waitingAtPatrolPoint = false;
         }
     }

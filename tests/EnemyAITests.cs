@@ -91,6 +91,21 @@ public class EnemyAITests : TestBase
         Assert.Equal(0f, Time.timeScale);
     }
 
+    // Issue 15: a wait at a patrol point longer than the stuck check is not taken for being stuck.
+    [Fact]
+    public void WaitsOutAPatrolPointWaitLongerThanTheStuckCheck()
+    {
+        EnemyAI ai = Enemy(Player(0f, -40f));
+        ai.idleMinDuration = ai.idleMaxDuration = 0f;
+        ai.patrol.patrolPoints = new[] { Point(0f, 2f), Point(0f, 20f) };
+        ai.patrol.waitTimeAtPoint = 4f;
+        ai.gameObject.SetActive(true);
+
+        Host.Run(4.3f);
+        Assert.Equal(EnemyAI.EnemyState.Patrol, ai.CurrentState);
+        Assert.InRange(ai.transform.position.z, 1.4f, 2f);
+    }
+
     [Fact]
     public void LosesSightThenInvestigatesSearchesAndPatrols()
     {
