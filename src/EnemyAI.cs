@@ -339,16 +339,14 @@ public class EnemyAI : MonoBehaviour
                     // Headed toward the loudest heard sound - not yet at its origin
                     lastKnownPlayerPos = heardSound;
                     agent.isStopped = false;
-                    // Investigate resumes walking only when a heard sound is available here.
-                    // Otherwise the enemy starts stopped and goes straight into the look phase at
-                    // its current spot.
                     agent.SetDestination(heardSound);
                 }
                 else
                 {
-                    // Arrived at last known player position, or showed up with no
-                    // new sound pending - stand still, dramatic camera look first
-                    agent.isStopped = true;
+                    // No new sound pending - walk to the given or last known player position;
+                    // TickInvestigate stops there for the dramatic camera look
+                    agent.isStopped = false;
+                    agent.SetDestination(lastKnownPlayerPos);
 
                     if (animator != null)
                     {
@@ -389,6 +387,11 @@ public class EnemyAI : MonoBehaviour
 
     private void ExitState(EnemyState state)
     {
+        // Whatever ends the scripted state (a heard sound too) ends the behavior's claim with it.
+        if (state == EnemyState.ScriptedBehavior)
+        {
+            activeScriptedBehavior = null;
+        }
 
         if (state == EnemyState.Chase && enemyAudio != null)
         {

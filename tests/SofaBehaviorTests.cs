@@ -70,6 +70,21 @@ public class SofaBehaviorTests : TestBase
         Assert.Equal(new[] { "ScriptedBehavior", "Patrol" }, Watch(5f));
     }
 
+    // Issue 15: a sound handed to the enemy mid-behavior ends the behavior's claim, and with no
+    // heard sound pending the enemy still walks to it.
+    [Fact]
+    public void InvestigateSoundMidBehaviorReleasesItAndWalksToTheSound()
+    {
+        Watch(0.5f);
+        Vector3 noise = new Vector3(-3f, 0f, 0f);
+        ai.InvestigateSound(noise);
+        Assert.Equal(EnemyAI.EnemyState.Investigate, ai.CurrentState);
+        Assert.Null(ai.ActiveScriptedBehavior);
+
+        Host.Run(2f);
+        Assert.True(Vector3.Distance(noise, ai.transform.position) < 0.6f);
+    }
+
     [Fact]
     public void SeatedEnemyThatSeesThePlayerStandsUpThenChases()
     {
