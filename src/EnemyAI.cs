@@ -393,6 +393,12 @@ public class EnemyAI : MonoBehaviour
             activeScriptedBehavior = null;
         }
 
+        // A door given up on belongs to the investigation being left, not to the next one.
+        if (state == EnemyState.Investigate)
+        {
+            doorGaveUpThisInvestigate = false;
+        }
+
         if (state == EnemyState.Chase && enemyAudio != null)
         {
             enemyAudio.StopChaseStinger();

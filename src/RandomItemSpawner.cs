@@ -93,9 +93,11 @@ public class RandomItemSpawner : MonoBehaviour
 
         // Step C: Iterate through the list to find which spawn point segment was hit
         Transform chosenSpawn = null;
+        Transform lastWeightedSpawn = null;
         foreach (var sp in chosenItem.spawnLocations)
         {
             if (sp.spawnPoint == null) continue;
+            if (sp.spawnChance > 0f) lastWeightedSpawn = sp.spawnPoint;
 
             randomPickValue -= sp.spawnChance;
             // Using <= lets a pick of exactly 0 choose the first point with weight.
@@ -106,12 +108,11 @@ public class RandomItemSpawner : MonoBehaviour
             }
         }
 
-        // Safety fallback in case of floating point rounding errors
+        // Safety fallback in case of floating point rounding errors: the last point with a
+        // transform and weight, which the positive total weight guarantees.
         if (chosenSpawn == null)
         {
-            // If the last entry has no transform, chosenSpawn stays null and the lines after it
-            // throw.
-            chosenSpawn = chosenItem.spawnLocations[chosenItem.spawnLocations.Length - 1].spawnPoint;
+            chosenSpawn = lastWeightedSpawn;
         }
 
         // Calculate Rotation

@@ -435,9 +435,10 @@ public class SofaBehavior : EnemyBehavior
             return true;
         }
 
-        // Fallback: if the agent is within its stopping range and has
-        // practically come to rest, treat it as arrived.
-        if (agent.remainingDistance <= agent.stoppingDistance + 0.5f)
+        // Fallback: if the agent is within its stopping range of a complete
+        // path and has practically come to rest, treat it as arrived.
+        if (agent.pathStatus == NavMeshPathStatus.PathComplete
+            && agent.remainingDistance <= agent.stoppingDistance + 0.5f)
         {
             if (agent.velocity.sqrMagnitude < 0.05f)
             {
