@@ -301,7 +301,7 @@ public class DoorInteract : MonoBehaviour, IInteractable
             return; // Door remains closed while locked
         }
 
-        // 4. PERMANENT UNLOCK: If we just proved possession through pickupManager, unlock forever
+        // PERMANENT UNLOCK: If we just proved possession through pickupManager, unlock forever
         if (requiredKey != null && !isUnlockedPermanently)
         {
             isUnlockedPermanently = true;

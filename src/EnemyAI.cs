@@ -453,8 +453,7 @@ public class EnemyAI : MonoBehaviour
             return;
         }
 
-        Vector3 heardSound;
-        if (hearing != null && hearing.TryGetHeardSound(out heardSound))
+        if (hearing != null && hearing.TryGetHeardSound(out _))
         {
             ChangeState(EnemyState.Investigate);
             return;
@@ -475,8 +474,7 @@ public class EnemyAI : MonoBehaviour
             return;
         }
 
-        Vector3 heardSound;
-        if (hearing != null && hearing.TryGetHeardSound(out heardSound))
+        if (hearing != null && hearing.TryGetHeardSound(out _))
         {
             ChangeState(EnemyState.Investigate);
             return;
