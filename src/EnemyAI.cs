@@ -294,7 +294,6 @@ public class EnemyAI : MonoBehaviour
             return;
         }
 
-        activeScriptedBehavior = null;
         ChangeState(EnemyState.Patrol);
     }
 
@@ -338,21 +337,16 @@ public class EnemyAI : MonoBehaviour
                 {
                     // Headed toward the loudest heard sound - not yet at its origin
                     lastKnownPlayerPos = heardSound;
-                    agent.isStopped = false;
-                    agent.SetDestination(heardSound);
                 }
-                else
+                else if (animator != null)
                 {
-                    // No new sound pending - walk to the given or last known player position;
-                    // TickInvestigate stops there for the dramatic camera look
-                    agent.isStopped = false;
-                    agent.SetDestination(lastKnownPlayerPos);
-
-                    if (animator != null)
-                    {
-                        animator.SetBool("looking", true);
-                    }
+                    animator.SetBool("looking", true);
                 }
+
+                // With no new sound pending this is the given or last known player position;
+                // TickInvestigate stops there for the dramatic camera look
+                agent.isStopped = false;
+                agent.SetDestination(lastKnownPlayerPos);
                 break;
 
             case EnemyState.Chase:
@@ -432,9 +426,6 @@ public class EnemyAI : MonoBehaviour
                 if (scriptedBehaviorTimer >= maxScriptedBehaviorDuration)
                 {
                     Debug.LogWarning("[EnemyAI] A scripted behavior exceeded its maximum allowed duration and was force-ended.", this);
-                    // Cleared before ChangeState so a new behavior can be accepted once Patrol
-                    // resumes.
-                    activeScriptedBehavior = null;
                     ChangeState(EnemyState.Patrol);
                 }
                 break;
